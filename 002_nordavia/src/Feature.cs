@@ -124,7 +124,7 @@ namespace nordavia
 				Buffer.BlockCopy (pidBytes, 0, packetData, requestData.Length + 1 + portBytes.Length + 1, pidBytes.Length);
 
 				// send it over the BROADCAST_PORT
-				IPEndPoint ipep = new IPEndPoint (IPAddress.Broadcast, BROADCAST_PORT);
+				IPEndPoint ipep = new IPEndPoint (IPAddress.Parse (Properties.Settings.Default.BroadcastAddress), BROADCAST_PORT);
 				Socket s = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				s.EnableBroadcast = true;
 				s.SendTo (packetData, packetData.Length, SocketFlags.None, ipep);

@@ -169,6 +169,7 @@ namespace nordavia
                     // Collection runs off the UI thread, and results come back through
                     // displayInConsole.
                     Thread thread = new Thread(new ThreadStart(feature.collectUsage));
+                    thread.IsBackground = true;
                     thread.Start();
 
                     //save featureName in settings

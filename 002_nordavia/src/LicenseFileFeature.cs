@@ -41,12 +41,12 @@ namespace nordavia
 				// token.
 				int index = remainingText.IndexOf (PT_TOKEN);
 				this.Type = remainingText.Substring (index + PT_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
-				','
+				',', '"'
 			}) [0];
 				index = remainingText.IndexOf (DSN_TOKEN);
 				if (index != -1)
 					EncryptionKey = remainingText.Substring (index + DSN_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
-				','
+				',', '"'
 			}) [0];
 				// The last token must contain '=', or indexing [1] throws.
 				this.SerialNumber = tokens [tokens.Length - 1].Split (new char[] {
