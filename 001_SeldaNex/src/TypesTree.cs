@@ -523,7 +523,7 @@ namespace SeldaNex
 			}
 		}
 
-		private Node<ObjectPropertiesCollection> Add(ObjectProperties objectProperties)
+		internal Node<ObjectPropertiesCollection> Add(ObjectProperties objectProperties)
 		{
 			// Missing ancestors are created on demand by recursing up the dotted name until an
 			// existing node, at worst the root, is found.
