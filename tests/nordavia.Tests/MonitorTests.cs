@@ -15,9 +15,9 @@ using Xunit;
 
 namespace nordavia.Tests
 {
-	public class MonitorTests
+	public class MonitorTests : IDisposable
 	{
-		const string registryKey = "Software\\RENVOBEX\\uniPaaS\\nordavia\\";
+		static readonly string registryKey = (string)typeof(Form1).GetField("renvobexRegistryKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
 		const string license = "SERVER host ANY 744\n" +
 			"FEATURE RIA MGLS 1.9 31-dec-2027 5 ABC \\\n\tVENDOR_STRING=\"PT=MGRIA,DSN=K1\" SN=11\n" +
@@ -70,7 +70,23 @@ namespace nordavia.Tests
 
 		static object saved(string name)
 		{
-			return Registry.CurrentUser.OpenSubKey(registryKey).GetValue(name);
+			RegistryKey key = Registry.CurrentUser.OpenSubKey(registryKey);
+			return key == null ? null : key.GetValue(name);
+		}
+
+		// what a user saved under the monitor's key is put back after each test
+		static readonly string[] names = { "LicenseFile", "SelectedFeatures" };
+		readonly object[] userValues = Array.ConvertAll(names, saved);
+
+		public void Dispose()
+		{
+			RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKey);
+			for (int i = 0; i < names.Length; i++)
+				if (userValues[i] == null)
+					key.DeleteValue(names[i], false);
+				else
+					key.SetValue(names[i], userValues[i]);
+			key.Close();
 		}
 
 		[Fact]
