@@ -230,9 +230,9 @@ namespace SeldaNex
                 }
             }
 
-            // The second scan looks at operators declared on the target type and checks whether
-            // the source can feed the single parameter. The rank from the last operator checked
-            // wins, without the 1000 offset.
+            // The second scan looks at operators declared on the target type and takes the first
+            // whose single parameter accepts the source, with that parameter's rank and without
+            // the 1000 offset.
             mia = toType.GetMember(s, SeldaNex.getBindingFlags(true));
             foreach (MemberInfo mi in mia)
             {
@@ -240,8 +240,8 @@ namespace SeldaNex
                 if (mti != null && mti.ReturnType == toType)
                 {
                     ParameterInfo[] pia = mti.GetParameters();
-                    if (pia.Length == 1)
-                        b = isAutomaticCastOf(fromType, pia[0].ParameterType, out matchRank);
+                    if (pia.Length == 1 && isAutomaticCastOf(pia[0].ParameterType, fromType, out matchRank))
+                        return true;
                 }
             }
             return b;
@@ -333,9 +333,9 @@ namespace SeldaNex
             // A leading N appears to mark signed kinds, and the digit count gives the widest
             // value. Types not listed here, such as string, return null.
             if (type == typeof(sbyte))
-                return "N1";
+                return "N3";
             else if (type == typeof(byte))
-                return "1";
+                return "3";
             else if (type == typeof(Int16))
                 return "N5";
             else if (type == typeof(UInt16))

@@ -8,6 +8,7 @@ namespace SeldaNex.Tests
 	public struct Money
 	{
 		public static implicit operator Money(int value) { return new Money(); }
+		public static implicit operator Money(string value) { return new Money(); }
 		public static implicit operator long(Money money) { return 0; }
 		public static explicit operator int(Money money) { return 0; }
 	}
@@ -50,7 +51,8 @@ namespace SeldaNex.Tests
 		[Fact]
 		public void user_defined_operators_convert_with_their_rank()
 		{
-			Assert.True(accepts(typeof(Money), typeof(int)));
+			Assert.True(accepts(typeof(Money), typeof(int)));	// a later operator that fails keeps the match
+			Assert.True(accepts(typeof(Money), typeof(short)));	// the parameter takes the argument
 			Assert.True(accepts(typeof(double), typeof(Money)));
 			Assert.Equal(1020, rank);
 			Assert.False(accepts(typeof(int), typeof(Money)));
@@ -100,6 +102,8 @@ namespace SeldaNex.Tests
 				new[] { typeof(char), typeof(string), typeof(byte), typeof(int), typeof(byte[]), typeof(DateTime), typeof(TimeSpan), typeof(bool), typeof(Uri) },
 				SN.getMagicStorage)));
 			Assert.Equal("U1", SN.getPicture(typeof(char)));
+			Assert.Equal("3", SN.getPicture(typeof(byte)));
+			Assert.Equal("N3", SN.getPicture(typeof(sbyte)));
 			Assert.Equal("N10", SN.getPicture(typeof(int)));
 			Assert.Null(SN.getPicture(typeof(string)));
 		}
