@@ -81,8 +81,9 @@ namespace nordavia
 		//
 		internal void collectUsage ()
 		{
-			while (true) {
-				TargetFeatureGroupBox.BackColor = Color.LightYellow;
+			// A box taken off the form, as when another licence file is opened, ends its collector.
+			while (TargetFeatureGroupBox.Parent != null) {
+				TargetForm.Invoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightYellow; });
 
 				//
 				// create a random number for the reply port:
@@ -127,7 +128,11 @@ namespace nordavia
 				IPEndPoint ipep = new IPEndPoint (IPAddress.Parse (Properties.Settings.Default.BroadcastAddress), BROADCAST_PORT);
 				Socket s = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				s.EnableBroadcast = true;
-				s.SendTo (packetData, packetData.Length, SocketFlags.None, ipep);
+				try {
+					s.SendTo (packetData, packetData.Length, SocketFlags.None, ipep);
+				} catch (SocketException exception) {
+					Console.WriteLine (exception.Message.ToString ());
+				}
 				// listen now for the replies, to collect as many as it 
 				// will take to complete the feature name info:		
 				IPEndPoint ipepClient = new IPEndPoint (IPAddress.Any, 0);
@@ -140,7 +145,13 @@ namespace nordavia
 						length = u.ReceiveFrom (packetData, ref receivedFrom);
 						// now add to feature name info:
 						IPAddress ipa = IPAddress.Parse (((IPEndPoint)receivedFrom).Address.ToString ());
-						IPHostEntry he = Dns.GetHostEntry (ipa);
+						IPHostEntry he;
+						// An address without a reverse DNS entry is shown as it is.
+						try {
+							he = Dns.GetHostEntry (ipa);
+						} catch (SocketException) {
+							he = new IPHostEntry { HostName = ipa.ToString () };
+						}
 						StringBuilder source = new StringBuilder (he.HostName);
 						string resultsAsString = Encoding.ASCII.GetString (packetData, 0, length);
 						ushort usageCount;
@@ -191,7 +202,7 @@ namespace nordavia
 				}
 				// Runs on the polling thread, not the UI thread.
 				this.TargetForm.displayInConsole (this.TargetFeatureGroupBox);
-				TargetFeatureGroupBox.BackColor = Color.LightGray;
+				TargetForm.Invoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightGray; });
 				// A full cycle takes about 30 seconds: 20 of receive timeout plus this 10 second
 				// pause.
 				Thread.Sleep (1000 * 10);

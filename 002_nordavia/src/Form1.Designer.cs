@@ -41,7 +41,7 @@ namespace nordavia
             // 
             // licenseFileDialog
             // 
-            this.licenseFileDialog.Filter = "*.dat|*.lic";
+            this.licenseFileDialog.Filter = "*.dat|*.dat|*.lic|*.lic";
             this.licenseFileDialog.FileOk += new System.ComponentModel.CancelEventHandler(this.openLicenseFileDialog_FileOk);
             // 
             // licenseFileTreeView

@@ -57,6 +57,8 @@ namespace nordavia
             string filename = this.licenseFileDialog.FileName != "" ? this.licenseFileDialog.FileName : "license.dat";
             this.licenseFile = new LicenseFile(filename);
             this.licenseFile.load();
+            // the previous file's boxes go, and their collectors end
+            this.featuresUsageGroupBox.Controls.Clear();
             fillLicenseFileTree(this.licenseFile);
             // save
             RegistryKey key = Registry.CurrentUser.OpenSubKey(renvobexRegistryKey, true);
@@ -108,7 +110,7 @@ namespace nordavia
                 }
                 this.licenseFileTreeView.Nodes.Add(featureNode);
                 //if node is present then autocheck
-                if (features != null && features.Contains(licensedFeature.Name + ";"))
+                if (features != null && (";" + features).Contains(";" + licensedFeature.Name + ";"))
                 {
                     // Passes ByMouse so the guard in the selection handler accepts this simulated
                     // selection.
@@ -184,7 +186,7 @@ namespace nordavia
                     // Saved as names that each end in ';', such as "A;B;". When nothing is saved,
                     // the null value concatenates as empty, giving "A;".
                     string value = (string)key.GetValue(selectedFeaturesVal);
-                    if (value == null || !value.Contains(featureName + ";"))
+                    if (value == null || !(";" + value).Contains(";" + featureName + ";"))
                     {
                         key.SetValue(selectedFeaturesVal, value + featureName +";");
                     }
@@ -307,9 +309,11 @@ namespace nordavia
 
         private void openToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // Sets the pattern as the dialog's starting file name.
+            // Sets the pattern as the dialog's starting file name; a cancel puts back the file in use.
+            string fileName = licenseFileDialog.FileName;
             licenseFileDialog.FileName = "license*.dat";
-            licenseFileDialog.ShowDialog();
+            if (licenseFileDialog.ShowDialog() != DialogResult.OK)
+                licenseFileDialog.FileName = fileName;
         }
 
         private void editToolStripMenuItem_Click(object sender, EventArgs e)

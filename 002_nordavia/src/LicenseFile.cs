@@ -25,7 +25,7 @@ namespace nordavia
             // Every piece before the first "FEATURE" is header text, so the loop starts at 1. The
             // word is matched anywhere, so any other text that contains it also starts a new
             // piece.
-            string[] tokens = content.Split(new string[]{"FEATURE"}, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = content.Split(new string[]{"FEATURE"}, StringSplitOptions.None);
             for (int i = 1; i < tokens.Length; i++)
             {
                 features.Add(new Feature(tokens[i]));

@@ -37,10 +37,10 @@ namespace nordavia
 				// features read so far.
 				Count = uint.Parse (tokens [4]);
 				string remainingText = tokens [6];
-				// If "PT=" is absent, index is -1 and the substring starts at offset 2 of the
-				// token.
+				// If "PT=" is absent, Type is left unset.
 				int index = remainingText.IndexOf (PT_TOKEN);
-				this.Type = remainingText.Substring (index + PT_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
+				if (index != -1)
+					this.Type = remainingText.Substring (index + PT_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
 				',', '"'
 			}) [0];
 				index = remainingText.IndexOf (DSN_TOKEN);

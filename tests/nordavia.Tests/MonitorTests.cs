@@ -43,6 +43,11 @@ namespace nordavia.Tests
 				new object[] { ria.Name, ria.Type, ria.Version, ria.Count, ria.EncryptionKey, ria.SerialNumber });
 			Assert.Equal("MGENT", file.Features[2].Type);
 			Assert.Null(file.Features[2].EncryptionKey);
+
+			// a file may begin with its first feature
+			file = new LicenseFile(writeFile(license.Substring(license.IndexOf("FEATURE"))));
+			file.load();
+			Assert.Equal(new[] { "RIA", "CSTK", "ENT" }, file.Features.ConvertAll(f => f.Name));
 		}
 
 		static void click(TreeView tree, TreeNode node)
@@ -93,6 +98,7 @@ namespace nordavia.Tests
 		public void clicked_features_are_counted_from_the_replies_and_monitored_again_at_next_start()
 		{
 			Properties.Settings.Default["BroadcastAddress"] = "127.0.0.1";
+			Control.CheckForIllegalCrossThreadCalls = true;	// the collectors touch the boxes on the UI thread only
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKey);
 			key.SetValue("LicenseFile", writeFile(license));
 			key.DeleteValue("SelectedFeatures", false);
@@ -149,6 +155,11 @@ namespace nordavia.Tests
 			Form1 next = new Form1();
 			next.Show();
 			Assert.Equal(3, next.Controls[0].Controls.Count);
+			// File > Open of the same file keeps one box a feature
+			OpenFileDialog dialog = (OpenFileDialog)typeof(Form1).GetField("licenseFileDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(next);
+			MethodInfo fileOk = typeof(FileDialog).GetMethod("OnFileOk", BindingFlags.NonPublic | BindingFlags.Instance);
+			fileOk.Invoke(dialog, new object[] { null });
+			Assert.Equal(3, next.Controls[0].Controls.Count);
 			next.MainMenuStrip.Items[1].PerformClick();
 			Assert.Empty(next.Controls[0].Controls);
 			Assert.Null(saved("SelectedFeatures"));
@@ -156,9 +167,8 @@ namespace nordavia.Tests
 
 			// File > Open: the chosen file fills the tree and is kept
 			string other = writeFile("SERVER host ANY 744\nFEATURE BATCH MGLS 3.1 31-dec-2027 7 JKL \\\n\tVENDOR_STRING=\"PT=MGBATCH,DSN=K3\" SN=14\n");
-			OpenFileDialog dialog = (OpenFileDialog)typeof(Form1).GetField("licenseFileDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(next);
 			dialog.FileName = other;
-			typeof(FileDialog).GetMethod("OnFileOk", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null });
+			fileOk.Invoke(dialog, new object[] { null });
 			Assert.Equal("BATCH", ((TreeView)next.Controls[1]).Nodes[0].Text);
 			Assert.Equal(other, saved("LicenseFile"));
 		}
