@@ -83,7 +83,7 @@ namespace nordavia
 		{
 			// A box taken off the form, as when another licence file is opened, ends its collector.
 			while (TargetFeatureGroupBox.Parent != null) {
-				TargetForm.Invoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightYellow; });
+				TargetForm.BeginInvoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightYellow; });
 
 				//
 				// create a random number for the reply port:
@@ -202,7 +202,7 @@ namespace nordavia
 				}
 				// Runs on the polling thread, not the UI thread.
 				this.TargetForm.displayInConsole (this.TargetFeatureGroupBox);
-				TargetForm.Invoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightGray; });
+				TargetForm.BeginInvoke ((MethodInvoker)delegate { TargetFeatureGroupBox.BackColor = Color.LightGray; });
 				// A full cycle takes about 30 seconds: 20 of receive timeout plus this 10 second
 				// pause.
 				Thread.Sleep (1000 * 10);

@@ -4,6 +4,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -133,7 +134,9 @@ namespace nordavia.Tests
 			click(tree, tree.Nodes[2]);
 			Assert.Equal(3, form.Controls[0].Controls.Count);
 
-			for (DateTime end = DateTime.Now.AddSeconds(40); DateTime.Now < end && box(form, "ENT").ForeColor != Color.Green; Thread.Sleep(50))
+			// each box shows its count after its first cycle, when 20 seconds pass with no reply
+			Func<bool> shown = () => Array.TrueForAll(new[] { "RIA", "CSTK", "ENT" }, f => box(form, f).Text.Contains("["));
+			for (DateTime end = DateTime.Now.AddSeconds(90); DateTime.Now < end && !shown(); Thread.Sleep(50))
 				Application.DoEvents();
 			engines.Close();
 
@@ -146,7 +149,8 @@ namespace nordavia.Tests
 			Assert.Equal(new[] { host + ":n1 1", host + ":n1 1", host + ":n2 1" }, rows(box(form, "CSTK")));
 			Assert.Equal("ENT [4 / 10 users]", box(form, "ENT").Text);
 			Assert.Equal(new[] { host + " 4" }, rows(box(form, "ENT")));
-			Assert.Equal(3, queries.Count);
+			// one query a feature in the first cycle; a next cycle starts 10 seconds after a box is shown
+			Assert.Equal(new[] { "1.9_K1_11_MGRIA", "1.9_K2_12_MGCSTK", "2.0_13_MGENT" }, queries.GetRange(0, 3).ConvertAll(q => q[0]).OrderBy(q => q));
 			foreach (string[] query in queries)
 				Assert.Equal(new[] { "PID=" + Process.GetCurrentProcess().Id, "" }, new[] { query[2], query[3] });
 
