@@ -1,4 +1,4 @@
-// Example of 003_UnipaasRequesterPrograms: a program class derived from Request, a request with
+// Example of Unipaas.Requester.Programs: a program class derived from Request, a request with
 // an argument of each kind and a variable, executed and disposed, then a request with no program
 // name. The requester's stand-in (stubs/mgrqgnrc.c) writes each executed request to standard error.
 using System;

@@ -1,4 +1,4 @@
-// Example of 001_SeldaNex: loads the assemblies named on the command line into the types tree,
+// Example of SeldaNex: loads the assemblies named on the command line into the types tree,
 // prints the tree as XML and the info of the first type's namespace, answers a few type
 // questions, then unloads the last assembly and prints the tree again.
 using System;
