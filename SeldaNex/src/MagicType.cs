@@ -34,8 +34,7 @@ namespace SeldaNex
 				typeof(short), typeof(ushort), 
 				typeof(int), typeof(uint),
 				typeof(long), typeof(ulong), typeof(IntPtr), typeof(UIntPtr), 
-				typeof(char), typeof(decimal), typeof(Single), typeof(Double), 
-				typeof(Single)
+				typeof(char), typeof(decimal), typeof(Single), typeof(Double)
 			};
 
             convertTypesTable[(int)StorageAttr.Alpha] = new Type[] { typeof(char), typeof(char[]), typeof(string), typeof(StringBuilder) };
@@ -60,8 +59,8 @@ namespace SeldaNex
             // This runs inside the static constructor, after the static field initializers, so
             // both source arrays are already filled. The index each type gets is its widening
             // rank, used by isAutomaticCastOf.
-            for (int i = 0; i < convertableToNumetic.Length; i++)
-                numericConvert.Add(convertableToNumetic[i], i);
+            for (int i = 0; i < convertableToNumeric.Length; i++)
+                numericConvert.Add(convertableToNumeric[i], i);
 
             for (int i = 0; i < convertableToChar.Length; i++)
                 charConvert.Add(convertableToChar[i], i);
@@ -79,7 +78,7 @@ namespace SeldaNex
         /// Ordered from narrowest to widest. A conversion counts as implicit only when the target
         /// sits later in this list than the source.
         /// </summary>
-        private static Type[] convertableToNumetic = new Type[]{
+        private static Type[] convertableToNumeric = new Type[]{
 				typeof(byte), typeof(sbyte), 
 				typeof(ushort), typeof(short), 
 				typeof(uint), typeof(int), 
@@ -351,8 +350,6 @@ namespace SeldaNex
             else if (type == typeof(decimal))
                 return "N18";
             else if (type == typeof(float))
-                return "9.8";
-            else if (type == typeof(Single))
                 return "9.8";
             else if (type == typeof(double))
                 return "9.8";

@@ -26,7 +26,7 @@ namespace SeldaNex
 
 		/// <value>
 		/// The FullName property represents the full name of the type, e.g.
-		/// Framework.Collections.Hashtable
+		/// System.Collections.Hashtable
 		/// </value>
 		internal string FullName 
 		{
@@ -37,7 +37,7 @@ namespace SeldaNex
 
 		/// <value>
 		/// The Name property represents the partial name of the type, e.g. for the
-		/// <description>Framework.Collections.Hashtable type the Name is Hashtable</description>
+		/// <description>System.Collections.Hashtable type the Name is Hashtable</description>
 		/// </value>
 		internal string Name 
 		{
@@ -182,13 +182,12 @@ namespace SeldaNex
       
 		internal override ElementInfo ToElementInfo()
 		{
-			return new ElementInfo((System.Reflection.MemberInfo)type);
+			return new ElementInfo(type);
 		}
 
 		internal override ElementDetailedInfo ToElementDetailedInfo()
 		{
-			ElementDetailedInfo edi = new ElementDetailedInfo((System.Reflection.MemberInfo)type);
-			return edi;
+			return new ElementDetailedInfo(type);
 		}
 		
 		internal override string getTypeDescr()
@@ -291,8 +290,7 @@ namespace SeldaNex
 		public string getTypeDescription()
 		{
 			// "BAD" marks a collection that removeAssembly has emptied.
-			string s = list.Count>0?list[0].getTypeDescr():"BAD";
-			return s;
+			return list.Count>0?list[0].getTypeDescr():"BAD";
 		}
 	}
 
@@ -538,17 +536,15 @@ namespace SeldaNex
 
 		internal bool isValid(Node<ObjectPropertiesCollection> node)
 		{
-			bool isValid = true;
 			// A node counts as valid only if it and every ancestor up to the root are valid.
 			for (; node != null ; node = node.Parent)
 				if (!node.Data.isValid)
 					return false;
-			return isValid;
+			return true;
 		}
 
 		private ObjectPropertiesCollection FindChild(Node<ObjectPropertiesCollection> node,string name)
 		{
-			Dictionary<int, Node<ObjectPropertiesCollection>> children = node.GetChildren();
 			string ntypeName = node.Data.FullName + "+" + name;
 			ObjectPropertiesCollection objPC = GetData(ntypeName.GetHashCode());
 			if (objPC == null)
@@ -587,7 +583,7 @@ namespace SeldaNex
 
 				private string getSpaces(int level)
 				{
-					string spaces = new StringBuilder().ToString();
+					string spaces = "";
 					// Indentation is three spaces per level plus three, so the root line starts
 					// with 3 spaces and its children with 6.
 					for( int i=0 ; i < (level+1)*3 ; i ++ )
@@ -605,8 +601,7 @@ namespace SeldaNex
 					new XMLBuilder(sb)
 					);
 	
-				string map = sb.ToString();
-				return map;
+				return sb.ToString();
 			}
 		#endregion
 
