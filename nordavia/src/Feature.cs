@@ -15,7 +15,7 @@ namespace nordavia
 	{
 		const int BROADCAST_PORT = 3410;
 		const int REPLY_PORT_MIN = 3411;
-		const string CSTK_TTL = "MGCSTK";
+		const string CSTK_TYPE = "MGCSTK";
 
 		internal string Name {
 			get;
@@ -102,7 +102,7 @@ namespace nordavia
 				while (true) {
 					try {
 						u.Bind (new IPEndPoint (IPAddress.Any, port));
-					} catch (Exception exception) {
+					} catch (Exception) {
 						port = REPLY_PORT_MIN + randomPortProvider.Next (2000);
 						continue;
 					}
@@ -131,12 +131,11 @@ namespace nordavia
 				try {
 					s.SendTo (packetData, packetData.Length, SocketFlags.None, ipep);
 				} catch (SocketException exception) {
-					Console.WriteLine (exception.Message.ToString ());
+					Console.WriteLine (exception.Message);
 				}
 				// listen now for the replies, to collect as many as it 
 				// will take to complete the feature name info:		
-				IPEndPoint ipepClient = new IPEndPoint (IPAddress.Any, 0);
-				EndPoint receivedFrom = ipepClient;
+				EndPoint receivedFrom = new IPEndPoint (IPAddress.Any, 0);
 				packetData = new byte[1024];
 				int length;
 				try {
@@ -144,7 +143,7 @@ namespace nordavia
 					while (true) {
 						length = u.ReceiveFrom (packetData, ref receivedFrom);
 						// now add to feature name info:
-						IPAddress ipa = IPAddress.Parse (((IPEndPoint)receivedFrom).Address.ToString ());
+						IPAddress ipa = ((IPEndPoint)receivedFrom).Address;
 						IPHostEntry he;
 						// An address without a reverse DNS entry is shown as it is.
 						try {
@@ -175,7 +174,7 @@ namespace nordavia
 
 					}
 				} catch (SocketException exception) {
-					Console.WriteLine (exception.Message.ToString ());
+					Console.WriteLine (exception.Message);
 				}
 				s.Close ();
 				u.Close ();
@@ -183,7 +182,7 @@ namespace nordavia
 				AccumulatedCount = 0;
 				// Most types add every engine's seats. The CSTK type counts one seat per distinct
 				// source string, whatever the per-engine counts are.
-				if (Type != CSTK_TTL) {
+				if (Type != CSTK_TYPE) {
 					foreach (ActiveEngine engine in EnginesUsage) {
 						this.AccumulatedCount += engine.usageCount;
 					}

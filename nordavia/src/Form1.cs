@@ -40,7 +40,6 @@ namespace nordavia
                 {
                     this.licenseFileDialog.FileName = (string)filename;
                 }
-                key.Close();
             }
             // open once, valid or not
             openLicenseFileDialog_FileOk(sender, null);
@@ -162,7 +161,7 @@ namespace nordavia
                     
                     // With version 1.9, key K, serial S and type T this gives "1.9_K_S_T". Without
                     // a key it gives "1.9_S_T".
-                    string query = "" + secondNode.Text + (fifthNode != null ? "_" + fifthNode.Text : "") + "_" +
+                    string query = secondNode.Text + (fifthNode != null ? "_" + fifthNode.Text : "") + "_" +
                                    fourthNode.Text +
                                    "_" + uniqueProcessName;
 
@@ -218,8 +217,7 @@ namespace nordavia
 
             // data source
             DataTable dt = new DataTable();
-            DataColumn dcName = new DataColumn("Host", typeof(string));
-            dt.Columns.Add(dcName);
+            dt.Columns.Add(new DataColumn("Host", typeof(string)));
             dt.Columns.Add(new DataColumn("Count", typeof(int)));
             dataGridView.DataSource = dt;
             dataGridView.ScrollBars = ScrollBars.None;

@@ -6,7 +6,7 @@ namespace nordavia
 {
     partial class LicenseFile
     {
-        List<Feature> features = new System.Collections.Generic.List<Feature>();
+        List<Feature> features = new List<Feature>();
 
         //
         // Constructor:

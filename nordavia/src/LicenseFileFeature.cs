@@ -40,12 +40,12 @@ namespace nordavia
 				// If "PT=" is absent, Type is left unset.
 				int index = remainingText.IndexOf (PT_TOKEN);
 				if (index != -1)
-					this.Type = remainingText.Substring (index + PT_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
+					this.Type = remainingText.Substring (index + PT_TOKEN.Length).TrimStart ().Split (new char[] {
 				',', '"'
 			}) [0];
 				index = remainingText.IndexOf (DSN_TOKEN);
 				if (index != -1)
-					EncryptionKey = remainingText.Substring (index + DSN_TOKEN.Length).TrimStart (new char[] {}).Split (new char[] {
+					EncryptionKey = remainingText.Substring (index + DSN_TOKEN.Length).TrimStart ().Split (new char[] {
 				',', '"'
 			}) [0];
 				// The last token must contain '=', or indexing [1] throws.
