@@ -196,7 +196,7 @@ namespace Unipaas.Requester.Programs
 		{
 			// A synchronous request adds the wait flag, and a return value is always requested
 			// here. For example, synchronous gives 0x400 | 0x4000 = 0x4400.
-			int nOpt = (bSynchronous)?  RQ_REQ_FLAG_WAIT: 0;
+			int nOpt = (bSynchronous)?  RQ_REQ_FLAG_WAIT: RQ_REQ_FLAG_NONE;
 
 			m_nReqHandle = dotNetExp_MGReqBuildServiceRequest(
 				RQ_MDLWR_BROKER,
@@ -395,16 +395,13 @@ namespace Unipaas.Requester.Programs
 					// including tWhatever, sends it as a time.
 					if (argType == EArgType.tDate)
 					{
-						long mgDate = DateTimeUtils.ToMagicDate(dt);
-						mgArg.dateValue = mgDate;
+						mgArg.dateValue = DateTimeUtils.ToMagicDate(dt);
 						mgArg.nLength = 8;
 						mgArg.valueType = EArgType.tDate;
 					}
 					else
 					{
-						int mgTime = DateTimeUtils.ToMagicTime(dt);
-						
-						mgArg.timeValue = mgTime;
+						mgArg.timeValue = DateTimeUtils.ToMagicTime(dt);
 						mgArg.nLength = 4;
 						mgArg.valueType = EArgType.tTime;
 					}
